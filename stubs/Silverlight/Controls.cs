@@ -25,9 +25,7 @@ namespace System.Windows.Controls
     public class MediaElement : FrameworkElement
     {
         private Uri source;
-
         private TimeSpan position;
-
         private TimeSpan end;
 
         /// <summary>
@@ -35,10 +33,7 @@ namespace System.Windows.Controls
         /// </summary>
         public Uri Source
         {
-            get
-            {
-                return this.source;
-            }
+            get { return this.source; }
             set
             {
                 this.source = value;
@@ -48,37 +43,22 @@ namespace System.Windows.Controls
         }
 
         public MediaElementState CurrentState { get; private set; }
-
         public Duration NaturalDuration { get; private set; }
 
         public TimeSpan Position
         {
-            get
-            {
-                return this.position;
-            }
-            set
-            {
-                this.position = value < TimeSpan.Zero ? TimeSpan.Zero : value > this.end ? this.end : value;
-            }
+            get { return this.position; }
+            set { this.position = value < TimeSpan.Zero ? TimeSpan.Zero : value > this.end ? this.end : value; }
         }
 
         public double DownloadProgress { get; private set; }
-
         public double Volume { get; set; } = 0.5;
-
         public bool IsMuted { get; set; }
-
         public TimelineMarkerCollection Markers { get; } = new TimelineMarkerCollection();
-
         public event RoutedEventHandler MediaOpened;
-
         public event RoutedEventHandler DownloadProgressChanged;
-
         public event RoutedEventHandler MediaEnded;
-
         public event RoutedEventHandler CurrentStateChanged;
-
         public event TimelineMarkerRoutedEventHandler MarkerReached;
 
         public void Play()
@@ -168,9 +148,7 @@ namespace System.Windows.Media
     public class TimelineMarker
     {
         public TimeSpan Time { get; set; }
-
         public string Text { get; set; }
-
         public string Type { get; set; }
     }
 

@@ -126,7 +126,7 @@ namespace Silverlight
             }
             catch (Exception exception)
             {
-                ApplicationUnhandledExceptionEventArgs e = new ApplicationUnhandledExceptionEventArgs(exception);
+                ApplicationUnhandledExceptionEventArgs e = new ApplicationUnhandledExceptionEventArgs { ExceptionObject = exception };
                 this.app.RaiseUnhandledException(e);
                 if (!e.Handled)
                 {

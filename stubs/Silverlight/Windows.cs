@@ -33,13 +33,7 @@ namespace System.Windows
 
     public class ApplicationUnhandledExceptionEventArgs : EventArgs
     {
-        public ApplicationUnhandledExceptionEventArgs(Exception exceptionObject)
-        {
-            this.ExceptionObject = exceptionObject;
-        }
-
-        public Exception ExceptionObject { get; private set; }
-
+        public Exception ExceptionObject { get; internal set; }
         public bool Handled { get; set; }
     }
 
@@ -60,22 +54,9 @@ namespace System.Windows
             this.timeSpan = timeSpan;
         }
 
-        public TimeSpan TimeSpan
-        {
-            get
-            {
-                if (this.timeSpan == null)
-                {
-                    throw new InvalidOperationException("The duration is Automatic and has no TimeSpan.");
-                }
-                return this.timeSpan.Value;
-            }
-        }
+        public TimeSpan TimeSpan => this.timeSpan ?? throw new InvalidOperationException("The duration is Automatic and has no TimeSpan.");
 
-        public override string ToString()
-        {
-            return this.timeSpan == null ? "Automatic" : this.timeSpan.Value.ToString();
-        }
+        public override string ToString() => this.timeSpan?.ToString() ?? "Automatic";
     }
 
     /// <summary>
@@ -85,57 +66,32 @@ namespace System.Windows
     {
         internal readonly Queue<Action> Queue = new Queue<Action>();
 
-        public void BeginInvoke(Action action)
-        {
-            this.Queue.Enqueue(action);
-        }
+        public void BeginInvoke(Action action) => this.Queue.Enqueue(action);
     }
 
     public class Deployment
     {
         public static Deployment Current { get; } = new Deployment();
-
         public Dispatcher Dispatcher { get; } = new Dispatcher();
     }
 
     public class UIElement
     {
         internal UIElement Parent;
-
         public double Opacity { get; set; } = 1;
-
         public Visibility Visibility { get; set; }
-
         public event MouseEventHandler MouseEnter;
-
         public event MouseEventHandler MouseLeave;
-
         public event MouseEventHandler MouseMove;
-
         public event MouseButtonEventHandler MouseLeftButtonDown;
-
         public event MouseButtonEventHandler MouseLeftButtonUp;
 
         internal void Raise(string name, MouseButtonEventArgs e)
         {
-            switch (name)
-            {
-                case "MouseEnter":
-                    this.MouseEnter?.Invoke(this, e);
-                    break;
-                case "MouseLeave":
-                    this.MouseLeave?.Invoke(this, e);
-                    break;
-                case "MouseMove":
-                    this.MouseMove?.Invoke(this, e);
-                    break;
-                case "MouseLeftButtonDown":
-                    this.MouseLeftButtonDown?.Invoke(this, e);
-                    break;
-                case "MouseLeftButtonUp":
-                    this.MouseLeftButtonUp?.Invoke(this, e);
-                    break;
-            }
+            Delegate handler = name == "MouseEnter" ? this.MouseEnter : name == "MouseLeave" ? this.MouseLeave : name == "MouseMove" ? this.MouseMove
+                : name == "MouseLeftButtonDown" ? (Delegate)this.MouseLeftButtonDown : this.MouseLeftButtonUp;
+            (handler as MouseEventHandler)?.Invoke(this, e);
+            (handler as MouseButtonEventHandler)?.Invoke(this, e);
         }
     }
 
@@ -144,11 +100,8 @@ namespace System.Windows
         internal readonly Dictionary<string, object> Names = new Dictionary<string, object>();
 
         public double Width { get; set; } = double.NaN;
-
         public double Height { get; set; } = double.NaN;
-
         public string Name { get; set; }
-
         public event RoutedEventHandler Loaded;
 
         public object FindName(string name)
@@ -172,15 +125,10 @@ namespace System.Windows
         }
 
         public static Application Current { get; private set; }
-
         public SilverlightHost Host { get; } = new SilverlightHost();
-
         public UIElement RootVisual { get; set; }
-
         public event StartupEventHandler Startup;
-
         public event EventHandler Exit;
-
         public event EventHandler<ApplicationUnhandledExceptionEventArgs> UnhandledException;
 
         /// <summary>
@@ -290,7 +238,6 @@ namespace System.Windows.Interop
     public class SilverlightHost
     {
         public Content Content { get; } = new Content();
-
         public Uri Source { get; internal set; }
     }
 
@@ -303,10 +250,7 @@ namespace System.Windows.Interop
 
         public bool IsFullScreen
         {
-            get
-            {
-                return this.isFullScreen;
-            }
+            get { return this.isFullScreen; }
             set
             {
                 this.isFullScreen = value;
@@ -314,15 +258,8 @@ namespace System.Windows.Interop
             }
         }
 
-        public double ActualWidth
-        {
-            get { return this.isFullScreen ? 1280 : 600; }
-        }
-
-        public double ActualHeight
-        {
-            get { return this.isFullScreen ? 720 : 400; }
-        }
+        public double ActualWidth => this.isFullScreen ? 1280 : 600;
+        public double ActualHeight => this.isFullScreen ? 720 : 400;
 
         public event EventHandler FullScreenChanged;
     }
