@@ -272,7 +272,7 @@ namespace Braletec
                     Info("暂停");
                     break;
                 case MediaElementState.Stopped:
-                    this.TstringMovieObject.Pause();
+                    this.TstringMovieObject.Play();
                     tPlayButton.Opacity = 1;
                     this.ControlPlay.Text = "播放";
                     break;
