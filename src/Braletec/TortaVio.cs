@@ -205,7 +205,7 @@ namespace Braletec
                 this.GlobeFrame.Width = 600;
                 this.GlobeFrame.Height = 400;
             }
-            this.DownloadedPercent.Width = (this.Width - 60);
+            this.DownloadedPercent.Width = this.OffsetLoadedProcessBarLeng();
         }
 
         private void VolumeItem_MouseEnter(object sender, MouseEventArgs e)
