@@ -213,13 +213,13 @@ namespace Braletec
             Rectangle r = e.OriginalSource as Rectangle;
             if (r != null)
             {
-                var sender2 = double.Parse(r.Name.Replace("_", ""));
+                var itemNumber = double.Parse(r.Name.Replace("_", ""));
                 for (int i = 1; i <= 20; i++)
                 {
                     Rectangle R = (Rectangle)this.FindName("_" + i);
                     if (R != null)
                     {
-                        if (i >= sender2)
+                        if (i >= itemNumber)
                         {
                             R.Opacity = 1; 
                         }
@@ -229,7 +229,7 @@ namespace Braletec
                         }
                     }
                 }
-                this.TstringMovieObject.Volume = 1 - sender2 / 10;
+                this.TstringMovieObject.Volume = 1 - itemNumber / 10;
             }
         }
 
